@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using Ixvera.Proglibs.Dus;
 using Ixvera.IFace.Pri2;
@@ -288,7 +289,7 @@ namespace CeiAdapterdatapath
             // Connections are always allowed despite a version mismatch; the mismatch is only
             // recorded in syslog.
             connectionAllowed = true;
-            Dus.SyslogMessage("FAIC VersionMismatch: [interfaceName=" + interfaceName + "][remotePeer=" + remotePeer + "][localVersion=" + localVersion + "][removeVersion=" + remoteVersion + "]");
+            Dus.SyslogMessage("FAIC VersionMismatch: [interfaceName=" + interfaceName + "][remotePeer=" + remotePeer + "][localVersion=" + string.Join(", ", localVersion.Select(v => v.Version)) + "][remoteVersion=" + string.Join(", ", remoteVersion.Select(v => v.Version)) + "]");
         }
     }
 
