@@ -187,9 +187,10 @@ namespace Ixvera.Faic.Core
                 return;
             }
             LogDebug(endpoint, "Sending {0} to {1}: {2}", signal, string.Join(", ", peers), Shown(encoded, hideDataLogging));
+            XElement message = Message(endpoint, "signal", new XAttribute("name", signal), encoded);
             foreach (string peer in peers)
             {
-                Transmit(peer, Message(endpoint, "signal", new XAttribute("name", signal), encoded));
+                Transmit(peer, message);
             }
         }
 
