@@ -418,7 +418,7 @@ namespace CeiAdapterdatapath
 
         /// <summary>
         /// After this the client reference is null. BoundTo and UnboundFrom check for that and
-        /// become log-only.
+        /// become log-only; incoming requests are dropped.
         /// </summary>
         public void Terminate()
         {
@@ -453,25 +453,25 @@ namespace CeiAdapterdatapath
         override
         public void ValidateConnectionRequest(Ixvera.Dvcprx.Faic.RipUnitId data)
         {
-            mClient.ValidateConnectionRequest(Convert.ToIpc(data));
+            mClient?.ValidateConnectionRequest(Convert.ToIpc(data));
         }
 
         override
         public void BitmapRequest(Ixvera.Dvcprx.Faic.BitmapId data)
         {
-            mClient.BitmapRequest(Convert.ToIpc(data));
+            mClient?.BitmapRequest(Convert.ToIpc(data));
         }
 
         override
         public void TransferBitmapRequest(Ixvera.Dvcprx.Faic.BitmapId data)
         {
-            mClient.TransferBitmapRequest(Convert.ToIpc(data));
+            mClient?.TransferBitmapRequest(Convert.ToIpc(data));
         }
 
         override
         public void BitmapRequestReady(Ixvera.Dvcprx.Faic.BitmapId data)
         {
-            mClient.BitmapRequestReady(Convert.ToIpc(data));
+            mClient?.BitmapRequestReady(Convert.ToIpc(data));
         }
 
     }

@@ -47,9 +47,11 @@ namespace Tests
             Assert.True(host.Module.RequestTerminate());
             Assert.Equal("Dispose", host.Client.Calls.Next());
             Host.ClearLog();
+            rip.BitmapRequest(new Ixvera.Dvcprx.Faic.BitmapId { Id = 1 });
             rip.UnbindFrom("DVCPRX");
             Assert.Equal("UnboundFrom DVCPRX", rip.Calls.Next());
             Assert.Contains("IBitmapTransferProtocol: Disconnected from peer 'DVCPRX'", Host.Log);
+            Assert.DoesNotContain("HandlerException", Host.Log);
             Assert.Equal(0, host.Client.Calls.Count);
         }
 
